@@ -52,7 +52,7 @@ namespace CrowdControl
         /// Each read falls back to false, so a missing or broken network layer reads as no session
         /// and as a guest.
         /// </summary>
-        public static bool Connected => SafeGet(() => NetworkClient.isConnected, false);
+        public static bool Connected => SafeGet(() => Mirror.NetworkClient.isConnected, false);
         public static bool IsHost => SafeGet(() => NetworkServer.active, false);
         /// <summary>
         /// The count is 0 before the network manager is initialised and when the read throws.
@@ -73,7 +73,7 @@ namespace CrowdControl
 
         /// <summary>The LOCAL NetworkPlayer - the one on NetworkClient.localPlayer.</summary>
         public static NetworkPlayer LocalNetworkPlayer =>
-            SafeGet(() => Live(NetworkClient.localPlayer) is { } p && p.TryGetComponent<NetworkPlayer>(out var np)
+            SafeGet(() => Live(Mirror.NetworkClient.localPlayer) is { } p && p.TryGetComponent<NetworkPlayer>(out var np)
                 ? Live(np) : null);
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace CrowdControl
                 return false;
             }
             // A host-only effect is refused on a guest.
-            if (effect.OnlineSupport == EffectSupport.HostOnly && !FS.IsHost)
+            if (effect.OnlineSupport == OnlineSupport.HostOnly && !FS.IsHost)
             {
                 reason = "Only the host's Crowd Control can run this effect.";
                 return false;

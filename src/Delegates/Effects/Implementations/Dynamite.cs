@@ -1,6 +1,4 @@
 using System.Collections;
-using CrowdControl.Common;
-using CrowdControl.Games.Packs;
 using ConnectorLib.JSON;
 using FriendlySteps;
 using Game.Player;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BepInEx.Logging;
-using CrowdControl.Common;
-using CrowdControl.Games.Packs;
 using ConnectorLib.JSON;
 using FriendlySteps;
 using Game.World;

@@ -1,5 +1,5 @@
 using ConnectorLib.JSON;
-using FS = Game.Player.FriendlySteps;
+using FS = CrowdControl.FS;
 using UnityEngine;
 
 namespace CrowdControl.Delegates.Effects.Implementations
@@ -13,14 +13,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
         /// Returns null when the effect may run, otherwise a reason shown to the viewer. Checks run
         /// in order, so a missing player is reported before movement or ragdoll state.
         /// </summary>
-        protected static string Blocked(bool needsFeet = false)
+        protected static string Blocked(bool requireGround = false)
         {
             // return a reason if the player is in a weird state
             if (FS.Player == null) return "The player isn't in a level right now.";
             if (!FS.MovementEnabled) return "The player isn't on their feet yet.";
-            // Only effects that knock the player down pass needsFeet, so others still run while
+            // Only effects that knock the player down pass requireGround, so others still run while
             // ragdolled.
-            if (needsFeet && FS.InRagdoll) return "The player is already on the floor.";
+            if (requireGround && FS.InRagdoll) return "The player is already on the floor.";
             return null;
         }
 
