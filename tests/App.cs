@@ -93,10 +93,11 @@ namespace CrowdControl.Tests
         public uint Send(string code)
         {
             var id = ++m_nextId;
-            var json = new JObject { ["id"] = id, ["code"] = code }.ToString(Formatting.None);
-            m_socket.Send(Encoding.UTF8.GetBytes(json + "\0"));
+            SendRaw(new JObject { ["id"] = id, ["code"] = code }.ToString(Formatting.None));
             return id;
         }
+
+        public void SendRaw(string message) => m_socket.Send(Encoding.UTF8.GetBytes(message + "\0"));
 
         /// <summary>
         /// Runs frames of the given length (none for 0) until a matching message arrives, and gives it;

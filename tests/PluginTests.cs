@@ -52,6 +52,15 @@ namespace CrowdControl.Tests
         }
 
         [Fact]
+        public void MalformedMessage_IsSkippedAndTheNextOneAnswered()
+        {
+            using var app = new App();
+            app.SendRaw("{\"id\": ");
+            Assert.Equal("Success", app.Run("trip").Status);
+            Assert.True(app.Mod.ClientConnected);
+        }
+
+        [Fact]
         public void Overlay_ShowsNoSessionWithoutTheAppAndConnectedWithIt()
         {
             using (var alone = new App(listen: false))

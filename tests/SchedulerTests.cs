@@ -111,5 +111,29 @@ namespace CrowdControl.Tests
             Assert.Equal(1f, Deviation, 3);
             Assert.False(InputPatches.SwapLegs);
         }
+
+        [Fact]
+        public void Cleanup_RunsEachUndoOnceAndAllOfThemDespiteAFailure()
+        {
+            var runs = 0;
+            EffectCleanup.Register("a", () => runs++);
+            EffectCleanup.Complete("a");
+            EffectCleanup.Complete("a");
+            Assert.Equal(1, runs);
+
+            EffectCleanup.Register("b", () => throw new System.InvalidOperationException());
+            EffectCleanup.Register("c", () => runs++);
+            EffectCleanup.ResetAll();
+            EffectCleanup.ResetAll();
+            Assert.Equal(2, runs);
+        }
+
+        [Fact]
+        public void EffectNames_FallBackToTheCodeInTitleCase()
+        {
+            Assert.Equal("Bird's Eye", EffectNames.Describe("birds_eye"));
+            Assert.Equal("Rubber Duck Storm", EffectNames.Describe("rubber_duck-storm"));
+            Assert.Equal("an effect", EffectNames.Describe(null));
+        }
     }
 }
