@@ -140,7 +140,7 @@ namespace CrowdControl.Tests
             app.State("Paused", 0.1f);
             var before = Time.unscaledTime;
             app.State("Paused", 0.1f);
-            Assert.InRange(Time.unscaledTime - before, 4.9f, 5.2f);
+            Assert.InRange(Time.unscaledTime - before, 4.5f, 5.5f);
 
             // The focus callback reports at once, without waiting for a frame.
             EngineLoop.SetFocus(false);

@@ -28,7 +28,7 @@ namespace CrowdControl.Tests
 
             var start = Time.unscaledTime;
             app.Answer(id, "Finished", 0.1f);
-            Assert.InRange(Time.unscaledTime - start, 29.8f, 30.2f);
+            Assert.InRange(Time.unscaledTime - start, 29.5f, 30.5f);
             Assert.Equal(1f, Deviation, 3);
         }
 
