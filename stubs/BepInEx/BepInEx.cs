@@ -10,8 +10,7 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
-        public string GUID { get; }
+        public BepInPlugin(string GUID, string Name, string Version) => this.Name = Name;
         public string Name { get; }
     }
 }

@@ -204,7 +204,7 @@ namespace Game.Player
         }
     }
 
-    public enum SkinElementType { Hat, Hair, Top, Bottom, Shoes }
+    public enum SkinElementType { Hat, Hair, Top }
 
     public class SkinElementOption
     {

@@ -121,11 +121,9 @@ namespace Game
         static bool s_assetsAdded;
         static NetworkPlayer s_local;
 
-        // The local player's parts; null without a level.
-        public static NetworkPlayer LocalPlayer => s_local != null ? s_local : null;
-        public static GameObject Body => LocalPlayer is { } p && p.PlayerBody != null ? p.PlayerBody : null;
-        public static PlayerMovement Movement => Body is { } b && b.TryGetComponent<PlayerSystem>(out var ps)
-            && ps.TryGetEntityComponent<PlayerMovement>(out var m) ? m : null;
+        // The local player's movement; null without a level.
+        static PlayerMovement Movement => s_local != null && s_local.PlayerBody is { } b && b != null
+            && b.TryGetComponent<PlayerSystem>(out var ps) && ps.TryGetEntityComponent<PlayerMovement>(out var m) ? m : null;
 
         /// <summary>Clears the engine and loads the level with that many players, the first one local.</summary>
         public static void Load(int players = 1, bool host = true)
