@@ -214,8 +214,7 @@ namespace CrowdControl
                 m_mod.Logger.LogWarning($"Crowd Control skipped a malformed message ({e.Message}): {json}");
                 return;
             }
-            try { m_mod.Scheduler.Enqueue(request); }
-            catch (Exception e) { m_mod.Logger.LogError($"Crowd Control could not queue request {request.id}: {e}"); }
+            m_mod.Scheduler.Enqueue(request);
         }
     }
 }

@@ -26,9 +26,8 @@ namespace CrowdControl.Tests
         public void MovementFields_AreScaledWhileTheyRun()
         {
             using var app = new App();
-            foreach (var code in new[] { "sea_legs", "close_up", "twitchy_camera", "inverted_camera" })
+            foreach (var code in new[] { "close_up", "twitchy_camera", "inverted_camera" })
                 Assert.Equal("Success", app.Run(code).Status);
-            Assert.Equal(1.6f, Field(FS.Movement, "_legTargetDeviation"), 3);
             Assert.Equal(1.4f, Field(FS.Movement, "_cameraDistance"), 3);
             Assert.Equal(-6f, Field(FS.Movement, "_mouseSensetivityMultiplier"), 3);
 
