@@ -277,7 +277,7 @@ namespace CrowdControl
             }
             catch (Exception e)
             {
-                CrowdControlMod.Instance?.Logger.LogError($"[Crowd Control] Spawn of {prefab.name} failed: {e}");
+                CrowdControlMod.Instance?.Logger.LogError($"[Crowd Control] Spawn of {prefab?.name} failed: {e}");
                 return null;
             }
         }
