@@ -8,10 +8,7 @@ namespace CrowdControl
     {
         public enum OverlayCorner
         {
-            TopLeft,
-            TopRight,
-            BottomLeft,
-            BottomRight
+            TopRight
         }
 
         public ConfigEntry<KeyCode> ReconnectHotkey { get; }

@@ -58,12 +58,10 @@ namespace CrowdControl
                 lines.Add("Diagnostics: " + (DiagnosticsProvider?.Invoke() ?? "none"));
             foreach (var m in m_messages) lines.Add(m.Text);
 
-            bool left = PreferredCorner is ModConfig.OverlayCorner.TopLeft or ModConfig.OverlayCorner.BottomLeft;
-            bool top = PreferredCorner is ModConfig.OverlayCorner.TopLeft or ModConfig.OverlayCorner.TopRight;
-            float x = left ? MARGIN : Screen.width - WIDTH - MARGIN;
-            float y = top ? MARGIN : Screen.height - MARGIN - lines.Count * LINE_HEIGHT;
+            // Top right, the one corner there is.
+            float x = Screen.width - WIDTH - MARGIN;
             for (int i = 0; i < lines.Count; i++)
-                GUI.Label(new Rect(x, y + i * LINE_HEIGHT, WIDTH, LINE_HEIGHT), lines[i]);
+                GUI.Label(new Rect(x, MARGIN + i * LINE_HEIGHT, WIDTH, LINE_HEIGHT), lines[i]);
         }
 
         private string StatusText()
