@@ -58,7 +58,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
         public Fisheye(CrowdControlMod mod, NetworkClient client) : base(mod, client) { }
 
-        public override EffectResponse Start(ConnectorLib.JSON.EffectRequest request)
+        public override EffectResponse Start(EffectRequest request)
         {
             var blockers = Blocked();
             if (blockers != null) return EffectResponse.Retry(request.id, blockers);
@@ -72,7 +72,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
             return Success(request);
         }
 
-        public override EffectResponse Stop(ConnectorLib.JSON.EffectRequest request)
+        public override EffectResponse Stop(EffectRequest request)
         {
             // Completing the key runs RemoveAdditional for the same lease key.
             EffectCleanup.Complete(LEASE_KEY);

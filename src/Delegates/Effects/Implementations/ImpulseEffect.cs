@@ -1,3 +1,4 @@
+using ConnectorLib.JSON;
 using UnityEngine;
 
 namespace CrowdControl.Delegates.Effects.Implementations
@@ -14,14 +15,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
         protected ImpulseEffect(CrowdControlMod mod, NetworkClient client) : base(mod, client) { }
 
-        public override ConnectorLib.JSON.EffectResponse Start(ConnectorLib.JSON.EffectRequest request)
+        public override EffectResponse Start(EffectRequest request)
         {
             var blockers = Blocked(requireGround: true);
-            if (blockers != null) return ConnectorLib.JSON.EffectResponse.Retry(request.id, blockers);
+            if (blockers != null) return EffectResponse.Retry(request.id, blockers);
 
             // A null physics model is reported as "not ready" and retried instead of failed.
             var physics = FS.Physics;
-            if (physics == null) return ConnectorLib.JSON.EffectResponse.Retry(request.id, "The player's body isn't ready.");
+            if (physics == null) return EffectResponse.Retry(request.id, "The player's body isn't ready.");
 
             // Impulse is read once per request, so subclasses that randomize it roll a fresh
             // vector each time.

@@ -1,5 +1,4 @@
 using ConnectorLib.JSON;
-using FS = CrowdControl.FS;
 using UnityEngine;
 
 namespace CrowdControl.Delegates.Effects.Implementations
